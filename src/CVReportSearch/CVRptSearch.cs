@@ -1,11 +1,7 @@
-using CVDM2WebLibStandard;
 using ManagedLogging;
 using System;
 using System.Threading;
-using CVDM2WebBusinessCore;
-using CVXmlManagedMsgStandard;
 using DM2WebLib;
-using CVXmlManagedMsgWebReportStandard;
 using System.Reflection;
 
 namespace CVReportSearch {

@@ -7,7 +7,6 @@ using System.Dynamic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq;
-using Cv.Socket;
 using CVGuiMsg;
 
 namespace CVReportSearch

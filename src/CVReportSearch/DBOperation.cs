@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using CVDM2WebManagedMsg;
 using CVGuiMsg;
 using DM2WebLib;
 using XmlManagedMsg;
-using CommEntityManagedMsg;
-using CVProcMonMsg;
 using System.Runtime.InteropServices;
 using System.Linq;
 using Newtonsoft.Json;

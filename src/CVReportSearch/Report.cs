@@ -1,13 +1,11 @@
-using DM2ComManaged;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using CVGuiMsg;
 using ManagedLogging;
-using CVPerformanceLogger;
-using CVReportSearchConstants;
-using com.commvault.biz.sea.DCubeDataContract;
+using com.pelvevel.biz.sea.DCubeDataContract;
+using JalroRia;
 
 namespace CVReportSearch
 {
@@ -125,7 +123,7 @@ namespace CVReportSearch
                 storage.GetfederatedBasicinfo(federationInfo.datasourceId, ref federationInfoId);
 
                 EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_DEFAULT, funcName, "federated data source for {0}] type [{1}]", dsName, type);
-                com.commvault.biz.sea.DCubeDataContract.FederatedSearchInfo federationInfoData = new com.commvault.biz.sea.DCubeDataContract.FederatedSearchInfo();
+                com.pelvevel.biz.sea.DCubeDataContract.FederatedSearchInfo federationInfoData = new com.pelvevel.biz.sea.DCubeDataContract.FederatedSearchInfo();
                 federationInfoData.dataSourceId = federationInfo.datasourceId;
                 federationInfoData.dataSourceName = federationInfo.dataSourceName;
                 federationInfoData.federateSearchName = handlerName;

@@ -5,7 +5,7 @@ using XmlManagedMsg;
 using DM2ContentIndexingMsg;
 using Newtonsoft.Json;
 using System.Linq;
-using DM2AppMsgUIWeb;
+using CVReportSearch;
 using System.Web;
 using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 
