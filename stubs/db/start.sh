@@ -3,7 +3,7 @@
 # 127.0.0.1:$CV_DB_PORT with trust authentication, holding the CVReportSearch table
 # (src/CVReportSearch/CVReportSearch.sql) and the stand-in's own tables, the cloud database's
 # RptGetMetricsReportInfo function and sample rows (standin.sql). A cluster already running
-# there is left as it is.
+# there (with what an earlier run or the tests left in it) is stopped and made anew.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 . "$here/../env.sh"
@@ -12,8 +12,7 @@ as_postgres() {
     if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi
 }
 if [ -f "$CV_DB_DIR/postmaster.pid" ] && as_postgres "$bin/pg_ctl" -D "$CV_DB_DIR" status >/dev/null; then
-    echo "stand-in database already running on port $CV_DB_PORT"
-    exit 0
+    as_postgres "$bin/pg_ctl" -D "$CV_DB_DIR" -m fast -w stop >/dev/null
 fi
 rm -rf "$CV_DB_DIR"
 mkdir -p "$CV_DB_DIR"

@@ -37,6 +37,7 @@ namespace CVReportSearch.Tests
 
             var rows = Rows();
             Assert.Equal(5, rows.Length);
+            Assert.DoesNotContain(rows, row => row.ReportId == 3);
             Assert.All(rows, row => Assert.Equal(Analytics.DataSource(row.Name).Id, row.DataSourceId));
             Assert.All(rows.Where(row => row.Type == (int)CVReportSearchMsgType.CVREPORTSEARCHTYPE_CUSTOMREPORTS),
                 row => Assert.Equal(federation.federateSearchId, row.FederationId));
