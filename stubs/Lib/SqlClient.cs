@@ -45,7 +45,6 @@ namespace System.Data.SqlClient
     public class SqlCommand
     {
         private readonly NpgsqlCommand _inner = new NpgsqlCommand();
-        private SqlConnection _connection;
 
         public SqlCommand()
         {
@@ -77,12 +76,7 @@ namespace System.Data.SqlClient
 
         public SqlConnection Connection
         {
-            get { return _connection; }
-            set
-            {
-                _connection = value;
-                _inner.Connection = value.Inner;
-            }
+            set { _inner.Connection = value.Inner; }
         }
 
         public NpgsqlParameterCollection Parameters
