@@ -219,9 +219,8 @@ namespace CVReportSearch
                 }
 
                 // The description is read from the top level of the document, not from "report". A
-                // missing reportDescription gives null, and Replace then throws into the outer
-                // catch.
-                description = jsonObj["reportDescription"];
+                // missing reportDescription gives an empty description.
+                description = (string)jsonObj["reportDescription"] ?? string.Empty;
                 description = description.Replace('\"', ' ');
 
                 JArray tables = jsonObj["pages"]; 

@@ -284,17 +284,18 @@ namespace CVReportSearch
                 else
                 {
                     // When the source is created, the new id ends up in reportMetadata. On failure
-                    // the metadata is written to the DB so that the failed state is recorded.
+                    // the metadata is written to the DB so that the failed state is recorded, and
+                    // the result stays false.
                     retVal = storage.CreateDataSource(ref reportMetadata, DM2ContentIndexingMsg.SEDSType.SEDSType_FEDERATED_SUBFACETS);
                     if (retVal == false)
                     {
-                        retVal = DBOperation.AddUpdateDB(reportMetadata);
+                        DBOperation.AddUpdateDB(reportMetadata);
                     }
                 }
 
                 // Without a valid data source id, none of the handler, schema or data steps can
-                // run.
-                if (reportMetadata.datasourceId < 1)
+                // run; after a failed creation the id may be a stale one from the DB.
+                if (retVal == false || reportMetadata.datasourceId < 1)
                 {
                     return false;
                 }

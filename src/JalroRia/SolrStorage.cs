@@ -635,6 +635,7 @@ namespace JalroRia
                 if (string.IsNullOrEmpty(response))
                 {
                     EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, methodName, "Failed while creating datasource {0} for req[{1}]", data.dataSourceName,req);
+                    data.error = reportStatusFlags.CREATEDATASOURCEFAILED;
                     return false;
                 }
 
@@ -681,7 +682,7 @@ namespace JalroRia
             }
 
             // Every failure path that reaches this point, including exceptions, flags the metadata
-            // with CREATEDATASOURCEFAILED. The early returns above it do not set this flag.
+            // with CREATEDATASOURCEFAILED, as the early return on an empty reply does.
             if (!res)
             {
                 data.error = reportStatusFlags.CREATEDATASOURCEFAILED;

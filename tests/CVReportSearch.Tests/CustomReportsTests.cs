@@ -73,6 +73,33 @@ namespace CVReportSearch.Tests
         }
 
         [Fact]
+        public void ReportWithoutTopLevelDescription_IsStillPushed()
+        {
+            string path = Path.Combine(Folder, "reports", "1.json");
+            File.WriteAllText(path, File.ReadAllText(path).Replace("\"reportDescription\"", "\"summary\""));
+
+            Assert.Equal(AdvanceReportStatus.CV_RPT_OK, Push(1));
+
+            Assert.Equal(3, Analytics.DataSource("BackupJobs_2_CustomReport_1").Rows.Count);
+            Assert.Equal("", Analytics.DataSource("BackupJobs_2_CustomReport_DUMMY").Rows[0]["DESCRIPTION"]);
+        }
+
+        [Fact]
+        public void UnreachableStore_RecordsTheFailedCreation_AndKeepsTheIds()
+        {
+            Assert.Equal(AdvanceReportStatus.CV_RPT_OK, Push(1));
+            var pushed = Rows();
+            Analytics.Dispose();
+
+            Assert.Equal(AdvanceReportStatus.CV_RPT_WS_CUS_ERROR, Push(1));
+
+            var reports = Rows().Where(row => row.Type == (int)CVReportSearchMsgType.CVREPORTSEARCHTYPE_CUSTOMREPORTS).ToArray();
+            Assert.Equal(4, reports.Length);
+            Assert.All(reports, row => Assert.Equal((int)reportStatusFlags.CREATEDATASOURCEFAILED, row.Status));
+            Assert.All(reports, row => Assert.Equal(pushed.Single(before => before.Name == row.Name).DataSourceId, row.DataSourceId));
+        }
+
+        [Fact]
         public void CsvExport_DropsFourLines_AndCleansTheHeader()
         {
             File.WriteAllText(Path.Combine(Folder, "csv", "1_component1.csv"), "\"Job Id\",\"job id\",\"Client (Name)\"\r\n7,8,\"web01\"\r\n");
