@@ -18,8 +18,8 @@ namespace JalroRia
     /// </summary>
     public class SolrStorage
     {
-        private static String _storageBaseUrl;
-        private static int _cloudId;
+        private String _storageBaseUrl;
+        private int _cloudId;
         protected string _userGUID;
         protected string _associationSearchViewreq;
         protected string _associationDataSourceReq;
@@ -28,10 +28,8 @@ namespace JalroRia
 
         public SolrStorage(string solrBaseUrl, int cloudId, string userGUID)
         {
-            // The base URL and cloud id are static, so building a second instance with other
-            // values changes them for every existing instance as well.
-            SolrStorage._storageBaseUrl = solrBaseUrl;
-            SolrStorage._cloudId = cloudId;
+            this._storageBaseUrl = solrBaseUrl;
+            this._cloudId = cloudId;
             this._userGUID = userGUID;
             String viewReq = "<entity entityType =\"157\" _type_=\"0\"/>";
             String dataSourceReq = "<entity entityType=\"132\"  _type_=\"0\"/>";
@@ -618,7 +616,7 @@ namespace JalroRia
                 CreateDataSourceReq ineReq = new CreateDataSourceReq();
                 ineReq.collectionReq = new CreateCollectionReq();
                 ineReq.collectionReq.ciserver = new CIServer();
-                ineReq.collectionReq.ciserver.cloudID = SolrStorage._cloudId;
+                ineReq.collectionReq.ciserver.cloudID = this._cloudId;
                 ineReq.collectionReq.collectionName = data.dataSourceName;
 
                 SEDataSource dsreq;
