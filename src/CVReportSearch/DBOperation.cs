@@ -27,7 +27,7 @@ namespace CVReportSearch
         private static Object LOCK = new Object();
         /// <summary>
         /// Runs a scalar query and returns its first column as an int, or 0 when no row comes back.
-        /// Any error that survives the retries is logged and also returns 0, so callers cannot tell
+        /// Any error that survives the retries is logged and returns -1, so callers can tell
         /// "not found" from "query failed".
         /// </summary>
         private static int isRowExist(SqlCommand cmd)
@@ -56,7 +56,7 @@ namespace CVReportSearch
                         try
                         {
                             // The cast below only works if the selected column is an int; any
-                            // other type throws, is retried, and in the end yields 0.
+                            // other type throws, is retried, and in the end yields -1.
                             object obj = cmd.ExecuteScalar();
                             if (obj != null)
                                 rowCnt = (int)obj;
@@ -69,10 +69,9 @@ namespace CVReportSearch
                             if (retries < 5)
                             {
                                 EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, "DBOperation.isRowExist", "Retrying the sql command for [{0}] time.", retries );
-                                // The timeout grows by a factor of 10 * retries each time: 120 ->
-                                // 1200 -> 24000 -> 720000 -> 28800000 seconds after retries 1 to
-                                // 4.
-                                commandTimeout = (commandTimeout * retries) * 10;
+                                // The timeout grows by the starting timeout each time: 120 -> 240
+                                // -> 360 -> 480 -> 600 seconds after retries 1 to 4.
+                                commandTimeout = (60 * 2) * (retries + 1);
                                 EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, "DBOperation.isRowExist", "CommandTime increased to [{0}]sec.", commandTimeout);
                                 
                                 if (!retried)
@@ -83,8 +82,7 @@ namespace CVReportSearch
                             }
                             EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, "DBOperation.isRowExist", "Returning failure after retrying the SQL command for 5 times...");
                             conn.Close();
-                            // This is rethrown to the outer catch, which logs it and falls through
-                            // to return 0.
+                            // This is rethrown to the outer catch, which logs it and returns -1.
                             throw e;
                         }
                     }
@@ -94,6 +92,7 @@ namespace CVReportSearch
             catch (Exception e)
             {
                 EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, "DBOperation.isRowExist", "Exception [{0}].", e.Message.ToString());
+                rowCnt = -1;
             }
             return rowCnt;
         }
@@ -377,8 +376,8 @@ namespace CVReportSearch
                 cmd.Parameters.AddWithValue("@ReportID", metadata.reportId);
                 cmd.Parameters.AddWithValue("@SlrDataSourceName", metadata.dataSourceName);
 
-                // Because isRowExist returns 0 on a query failure, a failed lookup sends the
-                // report down the add path.
+                // A failed lookup (-1) neither updates nor adds, so no second row is added for a
+                // report that may already have one.
                 int existing = isRowExist(cmd);
 
                 if (existing > 0)
@@ -386,7 +385,7 @@ namespace CVReportSearch
                     EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_TRACING, "DBOperation.AddUpdateDB", "ReportId [{0}] dataSourceName {1} found in DB.Updating DSID {2}", metadata.reportId, metadata.dataSourceName, existing);
                     OK = UpdateCVReportSearch(metadata);
                 }
-                else
+                else if (existing == 0)
                 {
                     EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_TRACING, "DBOperation.AddUpdateDB", "ReportId [{0}] dataSourceName {1} not found in DB.Adding ", metadata.reportId, metadata.dataSourceName);
                     OK = AddCVReportSearchRow(metadata);
