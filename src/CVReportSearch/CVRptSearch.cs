@@ -196,6 +196,7 @@ namespace CVReportSearch {
 					}
 				} catch (System.Exception ex) {
 					EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, "CVRptSearch.PushReportsData", " Failed while pushing report.Exception {0}", ex.Data.ToString());
+					rv = WebReportMsg.AdvanceReportStatus.CV_RPT_SESSION_ERROR;
 				}
 			} catch (Exception ex) {
 				EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, "CVRptSearch.PushReportsData", " Exception {0}", ex.Message);

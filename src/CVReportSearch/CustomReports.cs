@@ -7,6 +7,7 @@ using System.Dynamic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq;
+using System.Text.RegularExpressions;
 using CVGuiMsg;
 
 namespace CVReportSearch
@@ -66,10 +67,9 @@ namespace CVReportSearch
                                 List<string> duplicateColumnCheckList = new List<string>();
                                 string col = string.Empty;
                                 string newLine = "";
-                                // The header is split on every comma, with no handling of quoting.
-                                // A quoted header containing a comma is cut into two columns, and
-                                // the header no longer lines up with the data rows.
-                                string[] tokens = line.Split(',');
+                                // The header is split on the commas outside quotes, so a quoted
+                                // name holding a comma stays one column.
+                                string[] tokens = Regex.Split(line, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
                                 for (int i = 0; i < tokens.Length; i++)
                                 {
                                     // Quotes become spaces and are trimmed away, then special
@@ -80,11 +80,11 @@ namespace CVReportSearch
                                     col = tokens[i].Replace('\"', ' ').Trim();
                                     col = col.RemoveSpecialCharacters();
                                     col = col.ToUpper();
-                                    // The duplicate check only adds "_1" once. A third copy of the
-                                    // same name also becomes NAME_1, so two columns still share a
-                                    // name; a name that already ends in _1 can also clash.
-                                    if (duplicateColumnCheckList.Exists(el => el.Equals(col)))
-                                        col = col + "_1";
+                                    // A repeated name gets "_1", a third copy "_2", and so on, until
+                                    // it is unique.
+                                    string baseName = col;
+                                    for (int n = 1; duplicateColumnCheckList.Exists(el => el.Equals(col)); n++)
+                                        col = baseName + "_" + n;
                                     duplicateColumnCheckList.Add(col);
                                     newLine = newLine + "\"" + col + "\"";
                                     if (i < tokens.Length - 1) newLine = newLine + ",";
@@ -132,12 +132,13 @@ namespace CVReportSearch
                 }
                 else
                 {
+                    report.error = reportStatusFlags.GETCSVFAILED;
                     ManagedLogging.EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, _mName, "No csvData to send for the report[{0}] URL [{1}].", report.reportDisplayName, url);
                 }
 
                 // SendToSolr runs even when the download is empty or parsing failed, and receives
-                // an empty csvData in both cases. The report error flag set above is carried into
-                // that call.
+                // an empty csvData in both cases. The report error flag set above (GETCSVFAILED or
+                // PARSECSVFAILED) is carried into that call.
                 SendToSolr(ref report, csvData, url);
             }
             catch (System.Exception ex)
@@ -467,10 +468,12 @@ namespace CVReportSearch
                                                     col.name = col.name.ToUpper();
                                                     // The check here is case-sensitive, but both names
                                                     // are already upper-cased, so it matches the
-                                                    // case-insensitive header check in ParseCSV.
-                                                    if (r.columns.Exists(el => el.name == col.name))
+                                                    // case-insensitive header check in ParseCSV,
+                                                    // numbering repeats the same way.
+                                                    string baseName = col.name;
+                                                    for (int n = 1; r.columns.Exists(el => el.name == col.name); n++)
                                                     {
-                                                        col.name = col.name + "_1";
+                                                        col.name = baseName + "_" + n;
                                                     }
 
                                                     col.displayName = dName;
@@ -532,9 +535,10 @@ namespace CVReportSearch
 
                                                 col.name = dName.RemoveSpecialCharacters();
                                                 col.name = col.name.ToUpper();
-                                                if (r.columns.Exists(el => el.name == col.name))
+                                                string baseName = col.name;
+                                                for (int n = 1; r.columns.Exists(el => el.name == col.name); n++)
                                                 {
-                                                    col.name = col.name + "_1";
+                                                    col.name = baseName + "_" + n;
                                                 }
 
                                                 col.displayName = dName;
@@ -572,8 +576,8 @@ namespace CVReportSearch
 
                             // Format arguments: {0} is the report id, {1} is the component id
                             // (showComponents), and {2} is the page name. The page name is
-                            // inserted without URL encoding.
-                            String url = String.Format(TABLEDATAURL, _id, id,pageName);
+                            // encoded twice: once for the viewer URL, once as part of "url".
+                            String url = String.Format(TABLEDATAURL, _id, id, Uri.EscapeDataString(Uri.EscapeDataString(pageName)));
                             // The result of SendData is ignored. Failures only appear through the
                             // report's error flag.
                             SendData(_baseUrl + url, r);

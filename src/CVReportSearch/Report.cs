@@ -99,6 +99,11 @@ namespace CVReportSearch
                 {
                     EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_DEFAULT, funcName, "FederationDetail not found for  {0}] type [{1}]", dsName,type);
                     ret = storage.CreateDataSource(ref federationInfo, DM2ContentIndexingMsg.SEDSType.SEDSType_FEDERATED_DATASOURCES);
+                    if (ret == false)
+                    {
+                        EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, funcName, "Failed to create federation.");
+                        return ret;
+                    }
                 }
 
                 federationInfo.type = type;
@@ -387,10 +392,9 @@ namespace CVReportSearch
                 // Builds a two-column CSV for the placeholder source: a header row, one row of
                 // description and report name, then, when tables are given, one row per table.
                 // Example: a table "Jobs" with columns "Client" and "Status" adds the row "Client
-                // Status ","Jobs". Values are wrapped in quotes but embedded quotes are not
-                // escaped.
+                // Status ","Jobs". Values are wrapped in quotes and embedded quotes are doubled.
                 string csvData = "\"" + columnDescription.name + "\",\"" + columnName.name + "\"" + Environment.NewLine;
-                csvData += "\"" + retval.description + "\",\"" + retval.reportDisplayName  + "\"" + Environment.NewLine;
+                csvData += "\"" + retval.description?.Replace("\"", "\"\"") + "\",\"" + retval.reportDisplayName?.Replace("\"", "\"\"") + "\"" + Environment.NewLine;
                 if (tablesPerReport != null)
                 {
                     string columnDescriptionString = string.Empty;
@@ -405,7 +409,7 @@ namespace CVReportSearch
                         // A table with no columns yields an empty string and adds no row.
                         if (columnDescriptionString != string.Empty)
                         {
-                            csvData += "\"" + columnDescriptionString + "\",\"" + tableInfo.tableName + "\"" + Environment.NewLine;
+                            csvData += "\"" + columnDescriptionString.Replace("\"", "\"\"") + "\",\"" + tableInfo.tableName?.Replace("\"", "\"\"") + "\"" + Environment.NewLine;
                         }
                     }
                 }

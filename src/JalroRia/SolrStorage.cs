@@ -690,8 +690,7 @@ namespace JalroRia
         }
 
         /// <summary>
-        /// Reports true whenever no exception was thrown, even when the store returned a nonzero
-        /// errorCode. That error is only logged.
+        /// Reports false when an exception was thrown or the store returned a nonzero errorCode.
         /// </summary>
         public bool DeleteData(int dsID)
         {
@@ -712,6 +711,7 @@ namespace JalroRia
                 else
                 {
                     EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, methodName, "Failed while deletedata " + response);
+                    return false;
                 }
             }
             catch (Exception ex)
