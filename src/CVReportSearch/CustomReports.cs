@@ -730,7 +730,7 @@ namespace CVReportSearch
                                     _reportName = re.reportDisplayName;
                                     // Any nonzero error on any entry for this report marks the
                                     // whole report as failed in the log.
-                                    if (re.error != 0)
+                                    if (re.error != reportStatusFlags.SUCCESSFULL)
                                     {
                                         ManagedLogging.EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_DEFAULT, _mName, "Push failed for report [{0}] with status [{1} ", re.reportDisplayName, re.error);
                                         isFail = true;

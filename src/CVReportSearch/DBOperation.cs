@@ -292,8 +292,8 @@ namespace CVReportSearch
         }
 
         /// <summary>
-        /// Status 10 is the same value that GetReportWithDeleteStatus queries and DeletedReports
-        /// removes by. The three methods must keep using the same number.
+        /// Flags the rows with the MARKDELETEDREPORT status, the one that GetReportWithDeleteStatus
+        /// queries and DeletedReports removes by.
         /// </summary>
         public static bool MarkDeletedReport(int reportId, CVGuiMsg.CVReportSearchMsgType type)
         {
@@ -301,7 +301,7 @@ namespace CVReportSearch
             try
             {
                 EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_DEFAULT, "DBOperation.MarkDeletedReport", "marking deleted report for type [{0}] ", type);
-                OK = new dmReportHandler().UpdateReportsWithStatus(reportId, (int)type, 10);
+                OK = new dmReportHandler().UpdateReportsWithStatus(reportId, (int)type, (int)reportStatusFlags.MARKDELETEDREPORT);
             }
             catch (Exception e)
             {
@@ -313,7 +313,7 @@ namespace CVReportSearch
 
         /// <summary>
         /// ReportDSList is filled by the handler with int pairs for reports of this type that have
-        /// status 10.
+        /// the MARKDELETEDREPORT status.
         /// </summary>
         public static bool GetReportWithDeleteStatus(CVGuiMsg.CVReportSearchMsgType reportType, ref List<KeyValuePair<int,int>> ReportDSList)
         {
@@ -322,7 +322,7 @@ namespace CVReportSearch
             {
                 EvEventLogger.Instance.DebugLvl( RPTLOGGER.LOG_DEFAULT, "DBOperation.GetReportWithDeleteStatus", "Getting report type [{0}] with delete status", reportType);
 
-                OK = new dmReportHandler().GetReportsWithStatus((int)reportType, 10, ref ReportDSList);
+                OK = new dmReportHandler().GetReportsWithStatus((int)reportType, (int)reportStatusFlags.MARKDELETEDREPORT, ref ReportDSList);
             }
             catch (Exception e)
             {
@@ -333,8 +333,8 @@ namespace CVReportSearch
         }
 
         /// <summary>
-        /// Removes rows of this report and type whose status is 10, meaning rows that
-        /// MarkDeletedReport has flagged.
+        /// Removes rows of this report and type whose status is MARKDELETEDREPORT, meaning rows
+        /// that MarkDeletedReport has flagged.
         /// </summary>
         public static bool DeletedReports(int reportId, CVGuiMsg.CVReportSearchMsgType type)
         {
@@ -343,7 +343,7 @@ namespace CVReportSearch
             {
                 EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_DEFAULT, "DBOperation.DeletedReports", "delete report type [{0}] with delete status", type);
 
-                OK = new dmReportHandler().DeleteReportWithStatus(reportId, (int)type, 10);
+                OK = new dmReportHandler().DeleteReportWithStatus(reportId, (int)type, (int)reportStatusFlags.MARKDELETEDREPORT);
             }
             catch (Exception e)
             {
