@@ -296,7 +296,7 @@ namespace CVReportSearch
                                 {
                                     if (string.Compare(p1.Name.ToString(), "text") == 0)
                                     {
-                                        reportName = ((JProperty)p1).Value.ToString();
+                                        reportName = p1.Value.ToString();
                                     }
 
                                 }
@@ -308,7 +308,7 @@ namespace CVReportSearch
                             var id1 = (JValue)obj["id"];
                             if (id1 != null)
                             {
-                                id = ((JValue)id1).Value.ToString();
+                                id = id1.Value.ToString();
                             }
 
                             // The title text is used as the table name when present; otherwise the
@@ -334,7 +334,7 @@ namespace CVReportSearch
                                     {
                                         if (string.Compare(p1.Name.ToString(), "dataSetName") == 0)
                                         {
-                                            dataSetName = ((JProperty)p1).Value.ToString();
+                                            dataSetName = p1.Value.ToString();
                                             break;
                                         }
                                     }
@@ -362,7 +362,7 @@ namespace CVReportSearch
                                             {
                                                 if (string.Compare(p1.Name.ToString(), "dataSetName") == 0)
                                                 {
-                                                    String _dataSetName = ((JProperty)p1).Value.ToString();
+                                                    String _dataSetName = p1.Value.ToString();
                                                     if (string.Compare(dataSetName, _dataSetName) == 0)
                                                     {
                                                         found = true;
@@ -380,7 +380,7 @@ namespace CVReportSearch
                                                 {
                                                     if (string.Compare(p1.Name.ToString(), "dataSetId") == 0)
                                                     {
-                                                        dataSetId = ((JProperty)p1).Value.ToString();
+                                                        dataSetId = p1.Value.ToString();
                                                         break;
                                                     }
                                                 }
@@ -462,7 +462,7 @@ namespace CVReportSearch
                                                 string prop_name = p.Name.ToString();
                                                 if (string.Compare(prop_name, "name") == 0)
                                                 {
-                                                    string dName = ((JProperty)p).Value.ToString();
+                                                    string dName = p.Value.ToString();
 
                                                     col.name = dName.RemoveSpecialCharacters();
                                                     col.name = col.name.ToUpper();
@@ -480,16 +480,15 @@ namespace CVReportSearch
                                                 }
                                                 else if (string.Compare(prop_name, "type") == 0)
                                                 {
-                                                    String type_1 = ((JProperty)p).Value.ToString();
-                                                    col.type = type_1;
+                                                    col.type = p.Value.ToString();
                                                 }
                                                 else if (string.Compare(prop_name, "visible") == 0)
                                                 {
-                                                    visible = Convert.ToBoolean(((JProperty)p).Value.ToString());
+                                                    visible = Convert.ToBoolean(p.Value.ToString());
                                                 }
                                                 else if (string.Compare(prop_name, "hidden") == 0)
                                                 {
-                                                    hidden = Convert.ToBoolean(((JProperty)p).Value.ToString());
+                                                    hidden = Convert.ToBoolean(p.Value.ToString());
                                                 }
                                             }
                                         }
@@ -531,7 +530,7 @@ namespace CVReportSearch
                                             string prop_name = p.Name.ToString();
                                             if (string.Compare(prop_name, "displayName") == 0)
                                             {
-                                                string dName = ((JProperty)p).Value.ToString();
+                                                string dName = p.Value.ToString();
 
                                                 col.name = dName.RemoveSpecialCharacters();
                                                 col.name = col.name.ToUpper();
@@ -545,16 +544,15 @@ namespace CVReportSearch
                                             }
                                             else if (string.Compare(prop_name, "type") == 0)
                                             {
-                                                String colType = ((JProperty)p).Value.ToString();
-                                                col.type = colType;
+                                                col.type = p.Value.ToString();
                                             }
                                             else if (string.Compare(prop_name, "visible") == 0)
                                             {
-                                                visible = Convert.ToBoolean(((JProperty)p).Value.ToString());
+                                                visible = Convert.ToBoolean(p.Value.ToString());
                                             }
                                             else if (string.Compare(prop_name, "hidden") == 0)
                                             {
-                                                hidden = Convert.ToBoolean(((JProperty)p).Value.ToString());
+                                                hidden = Convert.ToBoolean(p.Value.ToString());
                                             }
                                         }
                                     }
@@ -637,7 +635,7 @@ namespace CVReportSearch
                     List<ReportMetadata> list = new List<ReportMetadata>();
                     // If the response has no reports array, r.reports is null. The foreach then
                     // throws, the outer catch is taken, and no federation info is saved.
-                    var r = (RootData)JsonConvert.DeserializeObject(data, typeof(RootData));
+                    var r = JsonConvert.DeserializeObject<RootData>(data);
                     WebReportMsg.ExcludeReportInfo excludedReport = new WebReportMsg.ExcludeReportInfo();
                     DBOperation.GetExcludedReport(ref excludedReport);
                     // Custom reports are marked deleted before the loop. This seems meant to let

@@ -40,7 +40,6 @@ namespace CVReportSearch
             {
                 using (SqlConnection conn = new SqlConnection(dmConf.GetCommServDBConnectionString(SearchUtils.getFocus())))
                 {
-                    bool retried = false;
                     conn.Open();
                     cmd.Connection = conn;
                     while (true)
@@ -73,11 +72,6 @@ namespace CVReportSearch
                                 // -> 360 -> 480 -> 600 seconds after retries 1 to 4.
                                 commandTimeout = (60 * 2) * (retries + 1);
                                 EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, "DBOperation.isRowExist", "CommandTime increased to [{0}]sec.", commandTimeout);
-                                
-                                if (!retried)
-                                {
-                                    retried = true;
-                                }
                                 continue;
                             }
                             EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, "DBOperation.isRowExist", "Returning failure after retrying the SQL command for 5 times...");
@@ -208,9 +202,8 @@ namespace CVReportSearch
                 string datasourcename = "";
                 string metaData = "";
 
-                int type1 = (int)type;
                 OK = handler.GetFederationDetail(
-                    type1,
+                    (int)type,
                     ref federationId,
                     ref datasourceId,
                     ref datasourcename,
@@ -421,10 +414,7 @@ namespace CVReportSearch
                         metaData.error
                     );
 
-                    int type;
-
                     dmReportHandler handler = new dmReportHandler();
-                    type = (int) metaData.type;
 
                     OK = handler.UpdateCVReportSearch(metaData.reportId, metaData.dataSourceName, metaData.datasourceId, metaData.federationId, (int)metaData.type, 
                         metaData.handlerName, GetStringMetaData(metaData), 0, (int)metaData.error);
@@ -453,7 +443,6 @@ namespace CVReportSearch
 
                     dmReportHandler handler = new dmReportHandler();
                   
-                    int type1 = (int)type;
                     string reports = "";
                     if (ReportList.Count() > 0)
                     {
@@ -470,7 +459,7 @@ namespace CVReportSearch
                             cnt = true;
                         }
                     } 
-                    OK = handler.UpdateFederationIDs(federationId, type1, reports);
+                    OK = handler.UpdateFederationIDs(federationId, (int)type, reports);
                 }
                 catch (Exception e)
                 {
@@ -498,9 +487,7 @@ namespace CVReportSearch
                     dmReportHandler handler = new dmReportHandler();
                    
 
-                    int type = (int)metaData.type;
-
-                    OK = handler.UpdateFederationInfo(metaData.datasourceId, metaData.federationId, type, GetStringMetaData(metaData));
+                    OK = handler.UpdateFederationInfo(metaData.datasourceId, metaData.federationId, (int)metaData.type, GetStringMetaData(metaData));
                     OK = true;  // hack becoz why return false when sp updates the rows?
                 }
                 catch (Exception e)
@@ -529,12 +516,9 @@ namespace CVReportSearch
 
                     dmReportHandler handler = new dmReportHandler();
 
-                    int type;
-                    type = (int)metaData.type;
-
                     OK = handler.AddCVReportSearchRow(metaData.reportId, metaData.dataSourceName,
                             metaData.datasourceId, metaData.federationId,
-                          type, GetStringMetaData(metaData), 0, (int)metaData.error);
+                          (int)metaData.type, GetStringMetaData(metaData), 0, (int)metaData.error);
                     OK = true;
 
                 }

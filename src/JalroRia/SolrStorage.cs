@@ -147,7 +147,7 @@ namespace JalroRia
                     EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, methodName, "Failed while saving federatedInfo.");
                     return res;
                 }
-                DCubeDataContract.FederatedSearchInfo respInfo = (DCubeDataContract.FederatedSearchInfo)JsonConvert.DeserializeObject(response, typeof(DCubeDataContract.FederatedSearchInfo));
+                DCubeDataContract.FederatedSearchInfo respInfo = JsonConvert.DeserializeObject<DCubeDataContract.FederatedSearchInfo>(response);
                 if(respInfo == null)
                 {
                     EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, methodName, "Failed while saving federatedInfo.respInfo is null for resp  {0}", response);
@@ -351,7 +351,7 @@ namespace JalroRia
                     return false;
                 }
 
-                DCubeDataContract.SearchHandlerInfoResp respInfo = (DCubeDataContract.SearchHandlerInfoResp)JsonConvert.DeserializeObject(response, typeof(DCubeDataContract.SearchHandlerInfoResp));
+                DCubeDataContract.SearchHandlerInfoResp respInfo = JsonConvert.DeserializeObject<DCubeDataContract.SearchHandlerInfoResp>(response);
                 if (respInfo == null)
                 {
                     EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, methodName, "Failed while creating handler for Datasource {0}.", data.dataSourceName);
@@ -393,8 +393,7 @@ namespace JalroRia
                 EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_VERBOSE, methodName, "GetAllDataSourcesInfo for all cloudId {0}.", cloudId);
                 response = HttpConnect.Get(_storageBaseUrl + "/dcube/GetBasicDataSourcesInfo?cloudId=" + cloudId.ToString(), lOParams, ref response);
 
-                var obj = JsonConvert.DeserializeObject(response);
-                DCubeDataContract.DataSourceBasicInfo respInfo = (DCubeDataContract.DataSourceBasicInfo)JsonConvert.DeserializeObject(response, typeof(DCubeDataContract.DataSourceBasicInfo));
+                DCubeDataContract.DataSourceBasicInfo respInfo = JsonConvert.DeserializeObject<DCubeDataContract.DataSourceBasicInfo>(response);
                 if (respInfo == null)
                 {
                     EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, methodName, "Failed while getting DATASOURCE LIST for cloudId {0}.", cloudId);
@@ -427,8 +426,7 @@ namespace JalroRia
                 EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_VERBOSE, methodName, "Get fedrated DataSourcesInfo using cloudid  {0}.", cloudId);
                 response = HttpConnect.Get(_storageBaseUrl + "/dcube/GetBasicDataSourcesInfo?cloudId=" + cloudId.ToString(), lOParams, ref response);
 
-                var obj = JsonConvert.DeserializeObject(response);
-                DCubeDataContract.DataSourceBasicInfo respInfo = (DCubeDataContract.DataSourceBasicInfo)JsonConvert.DeserializeObject(response, typeof(DCubeDataContract.DataSourceBasicInfo));
+                DCubeDataContract.DataSourceBasicInfo respInfo = JsonConvert.DeserializeObject<DCubeDataContract.DataSourceBasicInfo>(response);
                 if (respInfo == null)
                 {
                     EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, methodName, "Failed while getting DATASOURCE LIST for cloudId {0}.", cloudId);
@@ -475,8 +473,7 @@ namespace JalroRia
                 int dsid = 0;
                 response = HttpConnect.Get(_storageBaseUrl + "/dcube/GetBasicDataSourcesInfo?datasourceId=" + dsID.ToString(), lOParams, ref response);
 
-                var obj = JsonConvert.DeserializeObject(response);
-                DCubeDataContract.DataSourceBasicInfo respInfo = (DCubeDataContract.DataSourceBasicInfo)JsonConvert.DeserializeObject(response, typeof(DCubeDataContract.DataSourceBasicInfo));
+                DCubeDataContract.DataSourceBasicInfo respInfo = JsonConvert.DeserializeObject<DCubeDataContract.DataSourceBasicInfo>(response);
                 if(respInfo==null)
                 {
                     EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, methodName, "Failed while getting handler for Datasource {0}.", dsID);
@@ -518,8 +515,7 @@ namespace JalroRia
                 string response = "";
                 EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_VERBOSE, methodName, "getHandlersBasicInfo data sourceId {0}.", dsID);
                 response = HttpConnect.Get(_storageBaseUrl + "/dcube/getHandlersBasicInfo?datasourceId=" + dsID.ToString(), lOParams, ref response);
-                var obj = JsonConvert.DeserializeObject(response);
-                DCubeDataContract.SearchHandlerInfoResp respInfo = (DCubeDataContract.SearchHandlerInfoResp)JsonConvert.DeserializeObject(response, typeof(DCubeDataContract.SearchHandlerInfoResp));
+                DCubeDataContract.SearchHandlerInfoResp respInfo = JsonConvert.DeserializeObject<DCubeDataContract.SearchHandlerInfoResp>(response);
                 if (respInfo == null)
                 {
                     EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, methodName, "Failed while getting handler for Datasource {0}.", dsID);
@@ -559,8 +555,7 @@ namespace JalroRia
                 EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_VERBOSE, methodName, "GetfederatedBasicinfo data sourceId {0}.", dsID);
                 lOParams.Add(new KeyValuePair<string, object>("datasourceId", dsID));
                 response = HttpConnect.Get(_storageBaseUrl + "/dcube/getfederatedbasicinfo", lOParams, ref response);
-                var obj = JsonConvert.DeserializeObject(response);
-                DCubeDataContract.FederatedSearchInfos respInfo = (DCubeDataContract.FederatedSearchInfos)JsonConvert.DeserializeObject(response, typeof(DCubeDataContract.FederatedSearchInfos));
+                DCubeDataContract.FederatedSearchInfos respInfo = JsonConvert.DeserializeObject<DCubeDataContract.FederatedSearchInfos>(response);
                 if (respInfo == null)
                 {
                     EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, methodName, "Failed while getting handler for Datasource {0}.", dsID);
