@@ -160,11 +160,11 @@ namespace CVReportSearch
         {
             bool ret = false;
             string _mName = "CustomReports.ParseReport";
-            string id = string.Empty;
+            string componentId = string.Empty;
             string description = string.Empty;
             string name = string.Empty;
             string dataSourceName = string.Empty;
-            int _id = 0;
+            int reportId = 0;
             try
             {
                 if (inStr.Trim() == "")
@@ -186,7 +186,7 @@ namespace CVReportSearch
                 if (root != null)
                 {
                     // Scans only the direct properties of "report". If customReportId is missing,
-                    // _id stays 0, and the tables and summary entry are recorded under id 0.
+                    // reportId stays 0, and the tables and summary entry are recorded under id 0.
                     for (JToken token = root.First; token != null; token = token.Next)
                     {
 
@@ -196,7 +196,7 @@ namespace CVReportSearch
                         {
                             // int.Parse throws when the id is not numeric. The outer catch then
                             // ends parsing of the whole report with a false result.
-                            _id = int.Parse(((JProperty)token).Value.ToString());
+                            reportId = int.Parse(((JProperty)token).Value.ToString());
                         }
                         if (string.Compare(token_name, "customReportName") == 0)
                         {
@@ -224,9 +224,9 @@ namespace CVReportSearch
                 description = (string)jsonObj["reportDescription"] ?? string.Empty;
                 description = description.Replace('\"', ' ');
 
-                JArray tables = jsonObj["pages"]; 
+                JArray pages = jsonObj["pages"]; 
 
-                if (tables == null)
+                if (pages == null)
                 {
                     ManagedLogging.EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, _mName, "No Page child found in json.");
                     return ret;
@@ -236,7 +236,7 @@ namespace CVReportSearch
                 // are unique within a report even when pages repeat table layouts.
                 int tableCount = 1;
 
-                foreach (JObject page in tables)
+                foreach (JObject page in pages)
                 {
                     if (page == null)
                     {
@@ -278,7 +278,7 @@ namespace CVReportSearch
                         string type = obj["type"].Value<string>();
 
                         ReportMetadata r = new ReportMetadata();
-                        r.reportId = _id;
+                        r.reportId = reportId;
                         r.description = description;
                         r.reportDisplayName = name;
 
@@ -302,13 +302,13 @@ namespace CVReportSearch
                                 }
                             }
 
-                            // The component id is kept in the method-level id variable. If a later
-                            // component has no id, it reuses the previous component's id for its
-                            // table name and download URL.
-                            var id1 = (JValue)obj["id"];
-                            if (id1 != null)
+                            // The component id is kept in the method-level componentId variable. If a
+                            // later component has no id, it reuses the previous component's id for
+                            // its table name and download URL.
+                            var idValue = (JValue)obj["id"];
+                            if (idValue != null)
                             {
-                                id = id1.Value.ToString();
+                                componentId = idValue.Value.ToString();
                             }
 
                             // The title text is used as the table name when present; otherwise the
@@ -316,7 +316,7 @@ namespace CVReportSearch
                             if (string.Compare(reportName, string.Empty) != 0)
                                 r.tableName = reportName;
                             else
-                                r.tableName = id;
+                                r.tableName = componentId;
 
                             ColumnMetadata col = null;
 
@@ -575,7 +575,7 @@ namespace CVReportSearch
                             // Format arguments: {0} is the report id, {1} is the component id
                             // (showComponents), and {2} is the page name. The page name is
                             // encoded twice: once for the viewer URL, once as part of "url".
-                            String url = String.Format(TABLEDATAURL, _id, id, Uri.EscapeDataString(Uri.EscapeDataString(pageName)));
+                            String url = String.Format(TABLEDATAURL, reportId, componentId, Uri.EscapeDataString(Uri.EscapeDataString(pageName)));
                             // The result of SendData is ignored. Failures only appear through the
                             // report's error flag.
                             SendData(_baseUrl + url, r);
@@ -590,7 +590,7 @@ namespace CVReportSearch
 
                 // Create a dummy report for storing overall report info
                 ReportMetadata dummyReport = new ReportMetadata();
-                dummyReport.reportId = _id;
+                dummyReport.reportId = reportId;
                 dummyReport.description = description;
                 dummyReport.reportDisplayName = name;
                 dummyReport.type = CVReportSearchMsgType.CVREPORTSEARCHTYPE_CUSTOMREPORTS;
@@ -598,9 +598,9 @@ namespace CVReportSearch
                 // The summary entry is given the same report id, so the table entries collected
                 // for that id are passed with it. An entry from another report with the same id
                 // would also be included.
-                var column = reportList.FindAll(el => el.reportId == dummyReport.reportId);
+                var reportTables = reportList.FindAll(el => el.reportId == dummyReport.reportId);
 
-                ReportMetadata r1 = SendDummyReport(dummyReport, column);
+                ReportMetadata r1 = SendDummyReport(dummyReport, reportTables);
                 if (r1 != null)
                 {
                     reportList.Add(r1);
@@ -718,12 +718,12 @@ namespace CVReportSearch
                         // Log the error in local log to track it.
                         if (list.Where(kvp => kvp.reportId == rep.reportId).Count() > 0)
                         {
-                            var report = list.FindAll(el => el.reportId == rep.reportId);
-                            if (report != null)
+                            var entries = list.FindAll(el => el.reportId == rep.reportId);
+                            if (entries != null)
                             {
                                 bool isFail = false;
                                 string _reportName = string.Empty;
-                                foreach (var re in report)
+                                foreach (var re in entries)
                                 {
                                     _reportName = re.reportDisplayName;
                                     // Any nonzero error on any entry for this report marks the

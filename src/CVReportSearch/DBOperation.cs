@@ -446,17 +446,17 @@ namespace CVReportSearch
                     string reports = "";
                     if (ReportList.Count() > 0)
                     {
-                        bool cnt = false;
+                        bool addSeparator = false;
 
                         foreach (ReportMetadata iter in ReportList)
                         {
-                            if (cnt)
+                            if (addSeparator)
                             {
                                 reports += " , ";
                             }
 
                             reports += iter.reportId.ToString();
-                            cnt = true;
+                            addSeparator = true;
                         }
                     } 
                     OK = handler.UpdateFederationIDs(federationId, (int)type, reports);

@@ -219,9 +219,9 @@ namespace JalroRia
         /// shared collection
         /// </summary>
         /// <param name="data"></param>
-        /// <param name="isnFedSearchView"></param>
+        /// <param name="isFedSearchView"></param>
         /// <returns></returns>
-        public bool ShareEntity(ref ReportMetadata data, bool isnFedSearchView = false)
+        public bool ShareEntity(ref ReportMetadata data, bool isFedSearchView = false)
         {
             string methodName = "SolrStorage:ShareEntity";
             bool res = false;
@@ -235,7 +235,7 @@ namespace JalroRia
                     return true;
                 }
                 string req = "";
-                if (!isnFedSearchView)
+                if (!isFedSearchView)
                 {
                     req = this._associationSearchViewreq;
                     // The template holds the placeholder @CUSTOM_ENTITY. For a search view it is
@@ -253,7 +253,7 @@ namespace JalroRia
                 String response = HttpConnect.Post(_storageBaseUrl + "/Security", req);
                 if (string.IsNullOrEmpty(response))
                 {
-                    if (!isnFedSearchView)
+                    if (!isFedSearchView)
                     {
                         EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, methodName, "associating handler {0} failed for req{1}", data.handlerName, req);
                     }
@@ -270,7 +270,7 @@ namespace JalroRia
                 // The data-source association is posted only after the search-view association
                 // succeeded. For a federated view, only the first association is made, and its
                 // response is checked below.
-                if (resp != null && resp.response != null && resp.response[0].errorCode == 0 && !isnFedSearchView)
+                if (resp != null && resp.response != null && resp.response[0].errorCode == 0 && !isFedSearchView)
                 {
                     req = this._associationDataSourceReq;
                     req = req.Replace("@CUSTOM_ENTITY", data.datasourceId.ToString());
@@ -287,7 +287,7 @@ namespace JalroRia
 
                 if (resp == null || resp.response == null || resp.response[0].errorCode != 0)
                 {
-                    if (!isnFedSearchView)
+                    if (!isFedSearchView)
                     {
                         EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_ERROR, methodName, "    Failed while sharing handler for Datasource {0}.", data.dataSourceName);
                     }
@@ -299,7 +299,7 @@ namespace JalroRia
                 }
                 else
                 {
-                    if (!isnFedSearchView)
+                    if (!isFedSearchView)
                     {
                         EvEventLogger.Instance.DebugLvl(RPTLOGGER.LOG_TRACING, methodName, "    shared handler for Datasource {0} successfully.", data.dataSourceName);
                     }
