@@ -30,6 +30,19 @@ namespace CVReportSearch
         }
 
         /// <summary>
+        /// Returns name if isTaken refuses it, else name with "_1", "_2", and so on, the first
+        /// that is free. The CSV header and the schema number repeated columns through this one
+        /// rule, so their names still match.
+        /// </summary>
+        private static string UniqueName(string name, Predicate<string> isTaken)
+        {
+            string unique = name;
+            for (int n = 1; isTaken(unique); n++)
+                unique = name + "_" + n;
+            return unique;
+        }
+
+        /// <summary>
         /// Removes the lines above the header from a downloaded CSV and rewrites the header so each
         /// column name is upper-case, quoted and stripped of special characters. Returns false only
         /// if an exception occurs, and in that case parsedData is left as it was.
@@ -80,11 +93,7 @@ namespace CVReportSearch
                                     col = tokens[i].Replace('\"', ' ').Trim();
                                     col = col.RemoveSpecialCharacters();
                                     col = col.ToUpper();
-                                    // A repeated name gets "_1", a third copy "_2", and so on, until
-                                    // it is unique.
-                                    string baseName = col;
-                                    for (int n = 1; duplicateColumnCheckList.Exists(el => el.Equals(col)); n++)
-                                        col = baseName + "_" + n;
+                                    col = UniqueName(col, duplicateColumnCheckList.Contains);
                                     duplicateColumnCheckList.Add(col);
                                     newLine = newLine + "\"" + col + "\"";
                                     if (i < tokens.Length - 1) newLine = newLine + ",";
@@ -468,13 +477,8 @@ namespace CVReportSearch
                                                     col.name = col.name.ToUpper();
                                                     // The check here is case-sensitive, but both names
                                                     // are already upper-cased, so it matches the
-                                                    // case-insensitive header check in ParseCSV,
-                                                    // numbering repeats the same way.
-                                                    string baseName = col.name;
-                                                    for (int n = 1; r.columns.Exists(el => el.name == col.name); n++)
-                                                    {
-                                                        col.name = baseName + "_" + n;
-                                                    }
+                                                    // case-insensitive header check in ParseCSV.
+                                                    col.name = UniqueName(col.name, candidate => r.columns.Exists(el => el.name == candidate));
 
                                                     col.displayName = dName;
                                                 }
@@ -534,11 +538,7 @@ namespace CVReportSearch
 
                                                 col.name = dName.RemoveSpecialCharacters();
                                                 col.name = col.name.ToUpper();
-                                                string baseName = col.name;
-                                                for (int n = 1; r.columns.Exists(el => el.name == col.name); n++)
-                                                {
-                                                    col.name = baseName + "_" + n;
-                                                }
+                                                col.name = UniqueName(col.name, candidate => r.columns.Exists(el => el.name == candidate));
 
                                                 col.displayName = dName;
                                             }
